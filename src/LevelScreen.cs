@@ -94,7 +94,7 @@ namespace Nonsentience
         /// from overwriting it with the scene marker or the default.
         /// </summary>
         public LevelScreen(Game game, string filename, Vector3 startPosition)
-            : base(filename)
+            : base(filename, NonsentienceGame.SerializableTypes)
         {
             Construct(game);
             NonsentienceGame.CurrentLevelFile = filename;
@@ -307,7 +307,7 @@ namespace Nonsentience
             {
                 // Pausing only works when both the player and the hand are idle, so no action is
                 // left half-finished.
-                if (player.CurrentState == ObjectXState.Idle && hand.CurrentState == ObjectXState.Idle)
+                if (player.CurrentState == PlayerCharacter.State.Idle && hand.CurrentState == PlayerCharacterHand.State.Idle)
                 {
                     ScreenManager.AddScreen(new PauseScreen(this));
                     isPaused = true;
@@ -318,7 +318,7 @@ namespace Nonsentience
             // Control passes between player and hand only when the hand is detached and both are
             // idle. The target is cleared so the HUD does not show the old controller's target.
             if (ControlHelper.SwitchControl() && player.IsHandDetached && 
-                player.CurrentState == ObjectXState.Idle && hand.CurrentState == ObjectXState.Idle)
+                player.CurrentState == PlayerCharacter.State.Idle && hand.CurrentState == PlayerCharacterHand.State.Idle)
             {
                 // Can't switch control if the hand and player are visually in the same place
                 if (!player.BoundingBox.Intersects(hand.BoundingBox))
@@ -424,6 +424,8 @@ namespace Nonsentience
                     new Rectangle(0, 0, Device.Viewport.Width, Device.Viewport.Height),
                     new Color((byte)255, (byte)255, (byte)255, (byte)(damageOverlayOpacity * 255)));
             }
+
+            healthString.Draw(gameTime, ScreenManager.SpriteBatch);
 
             if (player.TargetedModel != null)
             {
