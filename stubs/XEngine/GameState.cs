@@ -27,6 +27,11 @@ namespace XEngine.Framework.GameState
         public static GamePadState CurrentGamePadState { get { return new GamePadState(); } }
         public static GamePadState LastGamePadState { get { return new GamePadState(); } }
 
+        internal static void Reset()
+        {
+            CurrentKeyboardState = LastKeyboardState = new KeyboardState();
+        }
+
         internal static void Update()
         {
             LastKeyboardState = CurrentKeyboardState;
@@ -133,7 +138,10 @@ namespace XEngine.Framework.GameState
         readonly List<Screen> screensToUpdate = new List<Screen>();
         bool isInitialized;
 
-        public ScreenManager(Game game) : base(game) { }
+        public ScreenManager(Game game) : base(game)
+        {
+            InputState.Reset();
+        }
 
         public SpriteBatch SpriteBatch { get; private set; }
 

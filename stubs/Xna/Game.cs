@@ -104,6 +104,7 @@ namespace Microsoft.Xna.Framework
 
         public void Run()
         {
+            Keyboard.Reset();
             Initialize();
             TimeSpan total = TimeSpan.Zero;
             while (!exitRequested && Keyboard.NextFrame())

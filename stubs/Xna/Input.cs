@@ -62,6 +62,15 @@ namespace Microsoft.Xna.Framework.Input
         }
 
         /// <summary>
+        /// A game starts with no key down.
+        /// </summary>
+        internal static void Reset()
+        {
+            current = new KeyboardState();
+            framesLeft = 0;
+        }
+
+        /// <summary>
         /// Moves to the next frame's keys; false when the input has ended.
         /// </summary>
         internal static bool NextFrame()
