@@ -13,6 +13,24 @@ namespace Nonsentience.Tests
     /// </summary>
     static class GameRun
     {
+        /// <summary>
+        /// A component the tests add to the game to look at it after every update.
+        /// </summary>
+        public class Probe : Microsoft.Xna.Framework.GameComponent
+        {
+            readonly Action onUpdate;
+
+            public Probe(NonsentienceGame game, Action onUpdate) : base(game)
+            {
+                this.onUpdate = onUpdate;
+            }
+
+            public override void Update(Microsoft.Xna.Framework.GameTime gameTime)
+            {
+                onUpdate();
+            }
+        }
+
         public static string NewHome()
         {
             string home = Path.Combine(Path.GetTempPath(), "nonsentience-" + Guid.NewGuid().ToString("N"));
@@ -20,7 +38,7 @@ namespace Nonsentience.Tests
             return home;
         }
 
-        public static string Run(string input, string home = null)
+        public static string Run(string input, string home = null, Action<NonsentienceGame> setup = null)
         {
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             Environment.SetEnvironmentVariable("HOME", home ?? NewHome());
@@ -33,6 +51,8 @@ namespace Nonsentience.Tests
             {
                 using (NonsentienceGame game = new NonsentienceGame())
                 {
+                    if (setup != null)
+                        setup(game);
                     game.Run();
                 }
             }
@@ -48,14 +68,14 @@ namespace Nonsentience.Tests
         /// Runs a level file of the tests' own in place of the first level: New Game, then the
         /// given lines.
         /// </summary>
-        public static string RunLevel(string levelFile, string input)
+        public static string RunLevel(string levelFile, string input, Action<NonsentienceGame> setup = null)
         {
             string scene = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content", "Scenes", "level1Real.xml");
             string original = File.ReadAllText(scene);
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Levels", levelFile), scene, true);
             try
             {
-                return Run("Enter\nx3\n" + input);
+                return Run("Enter\nx3\n" + input, null, setup);
             }
             finally
             {
