@@ -211,6 +211,15 @@ namespace Nonsentience
                 if (hand == null)
                 {
                     hand = ParentScene.GetObject(PlayerCharacterHand.SceneName) as PlayerCharacterHand;
+                    // The detection box stays where the closed door stands, 2 units each way;
+                    // the hand leaving it closes the door.
+                    Box detectionBox = new Box();
+                    detectionBox.Position = Position;
+                    detectionBox.Size = new Vector3(4f);
+                    detectionBox.RegisterTestObject(hand);
+                    detectionBox.ObjectEnter += detectionBox_ObjectEnter;
+                    detectionBox.ObjectLeave += detectionBox_ObjectLeave;
+                    ParentScene.AddObject(Name + "DetectionBox", null, detectionBox);
                 }
                 // Assumes the hand object exists in the scene once looked up; a missing hand would
                 // fail here.

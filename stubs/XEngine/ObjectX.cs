@@ -1,8 +1,8 @@
 // Stand-in for the engine's scene graph: ObjectX, the base of every object in a level, and Scene,
 // the objects by name. Objects may have a parent, whose transformation they follow; velocity is in
 // units per second; an object with IsAutoTargetingEnabled turns to face the object named by
-// TargetName; each update pushes collision-enabled objects out of the boxes of the collision
-// models. Nothing is drawn.
+// TargetName; a collision-enabled object is pushed out of the boxes of the collision models as it
+// moves in its update. Nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
@@ -147,6 +147,10 @@ namespace XEngine.Framework.Graphics
         public virtual void Update(GameTime gameTime, GraphicsDevice device)
         {
             position += velocity * (float)gameTime.ElapsedGameTime.TotalSeconds;
+            if (IsCollisionEnabled && ParentScene != null)
+                foreach (CollisionModel collider in ParentScene.CollisionModels)
+                    if (collider != this && collider.ParentObjectName != Name)
+                        Scene.PushOut(this, collider.BoundingBox);
             ObjectX target = Find(TargetName);
             if (IsAutoTargetingEnabled && target != null)
             {
@@ -264,23 +268,13 @@ namespace XEngine.Framework.Graphics
             foreach (ObjectX objectX in Objects)
                 if (objects.Contains(objectX))
                     objectX.Update(gameTime, device);
-
-            CollisionModel[] colliders = CollisionModels;
-            foreach (ObjectX objectX in Objects)
-            {
-                if (!objectX.IsCollisionEnabled)
-                    continue;
-                foreach (CollisionModel collider in colliders)
-                    if (collider != objectX && collider.ParentObjectName != objectX.Name)
-                        PushOut(objectX, collider.BoundingBox);
-            }
         }
 
         /// <summary>
         /// Moves the object out of the box along the axis of least overlap and tells it the contact
         /// point and the surface normal.
         /// </summary>
-        static void PushOut(ObjectX objectX, BoundingBox box)
+        internal static void PushOut(ObjectX objectX, BoundingBox box)
         {
             BoundingBox own = objectX.BoundingBox;
             if (!(own.Min.X < box.Max.X && own.Max.X > box.Min.X && own.Min.Y < box.Max.Y &&
