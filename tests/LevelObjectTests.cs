@@ -59,6 +59,26 @@ namespace Nonsentience.Tests
         }
 
         [Fact]
+        public void ShiftLoadsThatWorldAtTheTerminalsSpotOrOnlySoundsWithoutAFile()
+        {
+            // Terminal options in objects_data.xml: open door (to the ending), shift to real.
+            string output = GameRun.RunLevel("objects_data.xml", "x60\nTab\nx10\nTab\nx10\nEnter\nx40\nDown\n\nEnter\nx40\n");
+
+            Assert.Equal(new[] { "cue Shift", "cue SystemBeep", "cue RealWorldMusic" }, Cues(output).Skip(6).Take(3));
+            Assert.Contains(GameRun.Lines(output), l => l.EndsWith(": Textures\\death_bg (0,0)"));
+            Assert.IsType<RealWorldLevelScreen>(Level());
+            Assert.Equal("Levels\\objects_terminal.xml", NonsentienceGame.CurrentLevelFile);
+            // One unit behind the player along the terminal's (scaled) backward axis, not the
+            // level's default spawn at the origin.
+            Assert.InRange(Get<PlayerCharacter>(PlayerCharacter.SceneName).PositionZ, 0.175f, 0.5f);
+
+            output = GameRun.RunLevel("objects_terminal.xml", Access + "Down\n\nEnter\nx40\n");
+            Assert.Equal("cue Shift", Cues(output).Reverse().Skip(1).First());
+            Assert.DoesNotContain("terminal_bg", GameRun.LastFrame(output));
+            Assert.Equal("Content\\Scenes\\level1Real.xml", NonsentienceGame.CurrentLevelFile);
+        }
+
+        [Fact]
         public void DoorOpensOnEnterAndClosesOnEnterWithinTwoUnits()
         {
             // Open from 2 units, then run up to the open door (5 units along X) and close it; the
