@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using XEngine.Framework.GameState;
@@ -149,63 +148,28 @@ namespace Nonsentience.Tests
             }, cues);
         }
 
-        /// <summary>
-        /// Keyboard lines that run the next of the given actions inside the game each time a line
-        /// "hook" is read.
-        /// </summary>
-        class HookedInput : StringReader
-        {
-            readonly Queue<Action> hooks;
-
-            public HookedInput(string input, params Action[] hooks)
-                : base(input)
-            {
-                this.hooks = new Queue<Action>(hooks);
-            }
-
-            public override string ReadLine()
-            {
-                string line = base.ReadLine();
-                if (line != "hook")
-                    return line;
-                hooks.Dequeue()();
-                return "";
-            }
-        }
-
         [Fact]
         public void TestLevelBuildsEveryObjectAndRunsAndIsReloadedAfterADeathInIt()
         {
             ScreenManager screenManager = null;
-            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
-            Environment.SetEnvironmentVariable("HOME", GameRun.NewHome());
-            TextReader oldIn = Console.In;
-            TextWriter oldOut = Console.Out;
-            StringWriter output = new StringWriter();
+            int frame = 0;
             // From the main menu, loaded the way the death screen loads it; later the player is
             // killed, and Continue on the death screen loads it again.
-            Console.SetIn(new HookedInput("x3\nhook\nx120\nhook\nx150\nEnter\nx60\n",
-                () => (screenManager = NonsentienceGame.ScreenManager).AddScreen(new CustomLoadingScreen(screenManager,
-                    new TestLevelScreen(screenManager.Game), "Textures\\death_bg")),
-                () => Find<PlayerCharacter>(LevelScene()).HitPoints = 0));
-            Console.SetOut(output);
-            try
+            string output = GameRun.Run("x3\n\nx120\n\nx150\nEnter\nx60\n", null, game => game.Components.Add(new GameRun.Probe(game, () =>
             {
-                using (NonsentienceGame game = new NonsentienceGame())
-                    game.Run();
-            }
-            finally
-            {
-                Console.SetIn(oldIn);
-                Console.SetOut(oldOut);
-            }
+                if (++frame == 3)
+                    (screenManager = NonsentienceGame.ScreenManager).AddScreen(new CustomLoadingScreen(screenManager,
+                        new TestLevelScreen(screenManager.Game), "Textures\\death_bg"));
+                else if (frame == 124)
+                    Find<PlayerCharacter>(LevelScene()).HitPoints = 0;
+            })));
 
-            string[] lines = GameRun.Lines(output.ToString());
+            string[] lines = GameRun.Lines(output);
             Assert.Equal(2, lines.Count(l => l == "cue DataWorldMusic"));
             Assert.Contains("cue TurretFire", lines);
             Assert.Contains(lines, l => l.Contains("death_continue_selected (327,236)"));
-            Assert.Contains("\"Health: ", GameRun.LastFrame(output.ToString()));
-            Assert.DoesNotContain("death", GameRun.LastFrame(output.ToString()));
+            Assert.Contains("\"Health: ", GameRun.LastFrame(output));
+            Assert.DoesNotContain("death", GameRun.LastFrame(output));
             Scene scene = LevelScene();
             Assert.IsType<TestLevelScreen>(screenManager.GetScreens().Single());
             Assert.Null(NonsentienceGame.CurrentLevelFile);
