@@ -1,8 +1,8 @@
 // Stand-in for the engine's scene graph: ObjectX, the base of every object in a level, and Scene,
 // the objects by name. Objects may have a parent, whose transformation they follow; velocity is in
 // units per second; an object with IsAutoTargetingEnabled turns to face the object named by
-// TargetName; each update pushes collision-enabled objects out of the boxes of the collision
-// models. Nothing is drawn.
+// TargetName; a collision-enabled object's update, right after it moves, pushes it out of the
+// boxes of the collision models. Nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
@@ -147,6 +147,8 @@ namespace XEngine.Framework.Graphics
         public virtual void Update(GameTime gameTime, GraphicsDevice device)
         {
             position += velocity * (float)gameTime.ElapsedGameTime.TotalSeconds;
+            if (IsCollisionEnabled && ParentScene != null)
+                ParentScene.PushOut(this);
             ObjectX target = Find(TargetName);
             if (IsAutoTargetingEnabled && target != null)
             {
@@ -157,7 +159,7 @@ namespace XEngine.Framework.Graphics
         }
 
         /// <summary>
-        /// Called by the scene after it pushed this object out of a collision model's box.
+        /// Called after this object was pushed out of a collision model's box.
         /// </summary>
         protected internal virtual void RespondToCollision(Vector3 collisionPosition, Vector3 collisionNormal) { }
     }
@@ -264,16 +266,17 @@ namespace XEngine.Framework.Graphics
             foreach (ObjectX objectX in Objects)
                 if (objects.Contains(objectX))
                     objectX.Update(gameTime, device);
+        }
 
-            CollisionModel[] colliders = CollisionModels;
-            foreach (ObjectX objectX in Objects)
-            {
-                if (!objectX.IsCollisionEnabled)
-                    continue;
-                foreach (CollisionModel collider in colliders)
-                    if (collider != objectX && collider.ParentObjectName != objectX.Name)
-                        PushOut(objectX, collider.BoundingBox);
-            }
+        /// <summary>
+        /// Pushes the object out of the box of each collision model other than itself and its own
+        /// children.
+        /// </summary>
+        internal void PushOut(ObjectX objectX)
+        {
+            foreach (CollisionModel collider in CollisionModels)
+                if (collider != objectX && collider.ParentObjectName != objectX.Name)
+                    PushOut(objectX, collider.BoundingBox);
         }
 
         /// <summary>
