@@ -152,17 +152,16 @@ namespace Nonsentience.Tests
         public void TestLevelBuildsEveryObjectAndRunsAndIsReloadedAfterADeathInIt()
         {
             ScreenManager screenManager = null;
-            int frame = 0;
             // From the main menu, loaded the way the death screen loads it; later the player is
             // killed, and Continue on the death screen loads it again.
-            string output = GameRun.Run("x3\n\nx120\n\nx150\nEnter\nx60\n", null, game => game.Components.Add(new GameRun.Probe(game, () =>
+            string output = GameRun.Run("x3\n\nx120\n\nx150\nEnter\nx60\n", null, frame =>
             {
-                if (++frame == 3)
+                if (frame == 3)
                     (screenManager = NonsentienceGame.ScreenManager).AddScreen(new CustomLoadingScreen(screenManager,
                         new TestLevelScreen(screenManager.Game), "Textures\\death_bg"));
                 else if (frame == 124)
                     Find<PlayerCharacter>(LevelScene()).HitPoints = 0;
-            })));
+            });
 
             string[] lines = GameRun.Lines(output);
             Assert.Equal(2, lines.Count(l => l == "cue DataWorldMusic"));

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -14,22 +16,43 @@ namespace Nonsentience.Tests
     static class GameRun
     {
         /// <summary>
-        /// A component the tests add to the game to look at it after every update.
+        /// Keyboard lines with xN spelled out, one line a frame, calling back before each frame
+        /// with the number of frames run so far.
         /// </summary>
-        public class Probe : Microsoft.Xna.Framework.GameComponent
+        class FrameReader : TextReader
         {
-            readonly Action onUpdate;
+            readonly Queue<string> lines = new Queue<string>();
+            readonly Action<int> eachFrame;
+            int frame;
 
-            public Probe(NonsentienceGame game, Action onUpdate) : base(game)
+            public FrameReader(string input, Action<int> eachFrame)
             {
-                this.onUpdate = onUpdate;
+                this.eachFrame = eachFrame;
+                string[] inputLines = input.Split('\n');
+                // A last line break ends the last line rather than starting an empty one.
+                foreach (string line in input.EndsWith("\n") ? inputLines.Take(inputLines.Length - 1) : inputLines)
+                {
+                    int frames = 1;
+                    List<string> keys = new List<string>();
+                    foreach (string word in line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                        if (!(word[0] == 'x' && int.TryParse(word.Substring(1), out frames)))
+                            keys.Add(word);
+                    for (int i = 0; i < frames; i++)
+                        lines.Enqueue(string.Join(" ", keys));
+                }
             }
 
-            public override void Update(Microsoft.Xna.Framework.GameTime gameTime)
+            public override string ReadLine()
             {
-                onUpdate();
+                eachFrame(frame++);
+                return lines.Count > 0 ? lines.Dequeue() : null;
             }
         }
+
+        /// <summary>
+        /// What the game has printed in the current or last run.
+        /// </summary>
+        public static StringWriter Printed { get; private set; }
 
         public static string NewHome()
         {
@@ -38,21 +61,19 @@ namespace Nonsentience.Tests
             return home;
         }
 
-        public static string Run(string input, string home = null, Action<NonsentienceGame> setup = null)
+        public static string Run(string input, string home = null, Action<int> eachFrame = null)
         {
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
             Environment.SetEnvironmentVariable("HOME", home ?? NewHome());
             TextReader oldIn = Console.In;
             TextWriter oldOut = Console.Out;
-            StringWriter output = new StringWriter();
-            Console.SetIn(new StringReader(input));
+            StringWriter output = Printed = new StringWriter();
+            Console.SetIn(new FrameReader(input, eachFrame ?? delegate { }));
             Console.SetOut(output);
             try
             {
                 using (NonsentienceGame game = new NonsentienceGame())
                 {
-                    if (setup != null)
-                        setup(game);
                     game.Run();
                 }
             }
@@ -68,14 +89,14 @@ namespace Nonsentience.Tests
         /// Runs a level file of the tests' own in place of the first level: New Game, then the
         /// given lines.
         /// </summary>
-        public static string RunLevel(string levelFile, string input, Action<NonsentienceGame> setup = null)
+        public static string RunLevel(string levelFile, string input, Action<int> eachFrame = null)
         {
             string scene = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content", "Scenes", "level1Real.xml");
             string original = File.ReadAllText(scene);
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Levels", levelFile), scene, true);
             try
             {
-                return Run("Enter\nx3\n" + input, null, setup);
+                return Run("Enter\nx3\n" + input, null, eachFrame);
             }
             finally
             {

@@ -13,14 +13,14 @@ namespace Nonsentience.Tests
         public void NewGameLoadsTheFirstLevelBehindTheLoadingScreen()
         {
             List<string> screens = new List<string>();
-            string output = GameRun.Run("Enter\nx600\n", null, game => game.Components.Add(new GameRun.Probe(game,
-                () => screens.Add(string.Join(",", Array.ConvertAll(NonsentienceGame.ScreenManager.GetScreens(), s => s.GetType().Name))))));
+            string output = GameRun.Run("Enter\nx600\n", null, frame =>
+                screens.Add(string.Join(",", Array.ConvertAll(NonsentienceGame.ScreenManager.GetScreens(), s => s.GetType().Name))));
 
             Assert.Contains("frame 2: Textures\\LoadingScreens\\Intro Screen (0,0)\n", output);
             Assert.Contains("cue RealWorldMusic\n", output);
             Assert.Equal("frame 4: \"Health: 100%\" (5,5) | \"Health: 100%\" (5,5)", GameRun.LastFrame(output));
             Assert.Equal("RealWorldLevelScreen", screens[screens.Count - 1]);
-            Assert.Equal(601, screens.Count);
+            Assert.Equal(602, screens.Count);
             Assert.Equal(598, screens.FindAll(s => s == "RealWorldLevelScreen").Count);
             Assert.Equal("Content\\Scenes\\level1Real.xml", NonsentienceGame.CurrentLevelFile);
         }
@@ -54,21 +54,18 @@ namespace Nonsentience.Tests
             Assert.DoesNotContain("control_", GameRun.LastFrame(output));
         }
 
-        static void WatchPlayer(NonsentienceGame game, List<float> heights)
+        static void WatchPlayer(List<float> heights)
         {
-            game.Components.Add(new GameRun.Probe(game, () =>
-            {
-                foreach (Screen screen in NonsentienceGame.ScreenManager.GetScreens())
-                    if (screen is LevelScreen)
-                        heights.Add(((LevelScreen)screen).Scene.GetObject("playerCharacter").PositionY);
-            }));
+            foreach (Screen screen in NonsentienceGame.ScreenManager.GetScreens())
+                if (screen is LevelScreen)
+                    heights.Add(((LevelScreen)screen).Scene.GetObject("playerCharacter").PositionY);
         }
 
         [Fact]
         public void PauseStopsTheLevelUntilResumed()
         {
             List<float> heights = new List<float>();
-            string output = GameRun.Run("Enter\nx10\nEscape\nx10\n", null, game => WatchPlayer(game, heights));
+            string output = GameRun.Run("Enter\nx10\nEscape\nx10\n", null, frame => WatchPlayer(heights));
 
             Assert.Contains("Textures\\pause_bg (0,0) | Models\\UI\\pause_resume_selected (330,123) | Models\\UI\\pause_controls_up (330,223) | " +
                 "Models\\UI\\pause_options_up (330,323) | Models\\UI\\pause_exit_up (330,423)", GameRun.LastFrame(output));
@@ -78,7 +75,7 @@ namespace Nonsentience.Tests
             foreach (string close in new[] { "Enter", "Escape" })
             {
                 heights.Clear();
-                output = GameRun.Run("Enter\nx10\nEscape\nx10\n" + close + "\nx5\n", null, game => WatchPlayer(game, heights));
+                output = GameRun.Run("Enter\nx10\nEscape\nx10\n" + close + "\nx5\n", null, frame => WatchPlayer(heights));
                 Assert.DoesNotContain("pause_bg", GameRun.LastFrame(output));
                 Assert.NotEqual(heights[heights.Count - 1], heights[heights.Count - 2]);
             }
@@ -91,12 +88,12 @@ namespace Nonsentience.Tests
             string closed = GameRun.Run("Enter\nx10\nEscape\nx10\nDown\n\nEnter\nx3\nEscape\nx3\n");
             string options = GameRun.Run("Enter\nx10\nEscape\nx10\nDown\n\nDown\n\nEnter\nx3\nEnter\nx3\n");
             LevelScreen level = null;
-            string exit = GameRun.Run("Enter\nx10\nEscape\nx10\nUp\n\nEnter\nx40\n", null, game => game.Components.Add(new GameRun.Probe(game, () =>
+            string exit = GameRun.Run("Enter\nx10\nEscape\nx10\nUp\n\nEnter\nx40\n", null, frame =>
             {
                 foreach (Screen screen in NonsentienceGame.ScreenManager.GetScreens())
                     if (screen is LevelScreen)
                         level = (LevelScreen)screen;
-            })));
+            });
 
             Assert.Contains("pause_bg (0,0)", GameRun.LastFrame(controls));
             Assert.Contains("Textures\\control_xbox_bg", GameRun.LastFrame(controls));

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Text.RegularExpressions;
 using Microsoft.Xna.Framework;
 using XEngine.Framework.GameState;
@@ -11,37 +10,6 @@ namespace Nonsentience.Tests
 {
     public class PlayerTests
     {
-        /// <summary>
-        /// Keyboard lines with xN spelled out, one line a frame, calling back before each frame.
-        /// </summary>
-        class FrameReader : TextReader
-        {
-            readonly Queue<string> lines = new Queue<string>();
-            readonly Action<int> eachFrame;
-            int frame;
-
-            public FrameReader(string input, Action<int> eachFrame)
-            {
-                this.eachFrame = eachFrame;
-                foreach (string line in input.Split('\n'))
-                {
-                    int frames = 1;
-                    List<string> keys = new List<string>();
-                    foreach (string word in line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
-                        if (!(word[0] == 'x' && int.TryParse(word.Substring(1), out frames)))
-                            keys.Add(word);
-                    for (int i = 0; i < frames; i++)
-                        lines.Enqueue(string.Join(" ", keys));
-                }
-            }
-
-            public override string ReadLine()
-            {
-                eachFrame(frame++);
-                return lines.Count > 0 ? lines.Dequeue() : null;
-            }
-        }
-
         /// <summary>
         /// The level screen on top, or null.
         /// </summary>
@@ -64,45 +32,12 @@ namespace Nonsentience.Tests
             get { return Level == null ? null : Level.Scene.GetObject(PlayerCharacterHand.SceneName) as PlayerCharacterHand; }
         }
 
-        static StringWriter printed;
-
         /// <summary>
         /// How often the line was printed so far.
         /// </summary>
         static int Count(string line)
         {
-            return Array.FindAll(GameRun.Lines(printed.ToString()), l => l == line).Length;
-        }
-
-        /// <summary>
-        /// Runs the level file as GameRun.RunLevel does (New Game, then the lines), calling back
-        /// before each frame; returns what the game printed.
-        /// </summary>
-        static string RunLevel(string levelFile, string input, Action<int> eachFrame = null)
-        {
-            string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
-            string scene = Path.Combine(baseDirectory, "Content", "Scenes", "level1Real.xml");
-            string original = File.ReadAllText(scene);
-            File.Copy(Path.Combine(baseDirectory, "Levels", levelFile), scene, true);
-            Directory.SetCurrentDirectory(baseDirectory);
-            Environment.SetEnvironmentVariable("HOME", GameRun.NewHome());
-            TextReader oldIn = Console.In;
-            TextWriter oldOut = Console.Out;
-            StringWriter output = printed = new StringWriter();
-            Console.SetIn(new FrameReader("Enter\nx3\n" + input, eachFrame ?? delegate { }));
-            Console.SetOut(output);
-            try
-            {
-                using (NonsentienceGame game = new NonsentienceGame())
-                    game.Run();
-            }
-            finally
-            {
-                Console.SetIn(oldIn);
-                Console.SetOut(oldOut);
-                File.WriteAllText(scene, original);
-            }
-            return output.ToString();
+            return Array.FindAll(GameRun.Lines(GameRun.Printed.ToString()), l => l == line).Length;
         }
 
         /// <summary>
@@ -117,7 +52,7 @@ namespace Nonsentience.Tests
         [Fact]
         public void LevelFilesHoldTheGamesObjectsAndCharactersGetTheirHelpers()
         {
-            RunLevel("player_terminal.xml", "x5\n");
+            GameRun.RunLevel("player_terminal.xml", "x5\n");
 
             ObjectX[] objects = Level.Scene.Objects;
             Assert.IsType<Terminal>(Level.Scene.GetObject("terminal"));
@@ -135,7 +70,7 @@ namespace Nonsentience.Tests
         public void SpawnsAtTheMarkerWhichLeavesTheSceneOrAboveTheOrigin(string level, float x, float y, float z)
         {
             Vector3? spawn = null;
-            RunLevel(level, "x60\n", delegate
+            GameRun.RunLevel(level, "x60\n", delegate
             {
                 if (spawn == null && Player != null)
                     spawn = Player.Position;
@@ -149,7 +84,7 @@ namespace Nonsentience.Tests
         [Fact]
         public void TerminalShiftSpawnsAtTheSpotItGives()
         {
-            string output = RunLevel("player_terminal.xml", "x60\nTab\nx5\nEnter\nx60\nEnter\nx60\n");
+            string output = GameRun.RunLevel("player_terminal.xml", "x60\nTab\nx5\nEnter\nx60\nEnter\nx60\n");
 
             Assert.Contains("cue Shift", output);
             Assert.Equal("Levels\\player_room.xml", NonsentienceGame.CurrentLevelFile);
@@ -164,7 +99,7 @@ namespace Nonsentience.Tests
             List<PlayerCharacter.State> states = new List<PlayerCharacter.State>();
             List<KeyValuePair<int, PlayerCharacter.State>> steps = new List<KeyValuePair<int, PlayerCharacter.State>>();
             float lowest = 1;
-            RunLevel("player_room.xml", "x60\nW x150\nW LeftShift x150\nW x60\nx30\n", delegate(int frame)
+            GameRun.RunLevel("player_room.xml", "x60\nW x150\nW LeftShift x150\nW x60\nx30\n", delegate(int frame)
             {
                 if (frame < 60)
                     return;
@@ -196,7 +131,7 @@ namespace Nonsentience.Tests
         {
             List<PlayerCharacter.State> states = new List<PlayerCharacter.State>();
             float highest = 0;
-            string output = RunLevel("player_room.xml", "x60\nSpace x20\nx120\n", delegate(int frame)
+            string output = GameRun.RunLevel("player_room.xml", "x60\nSpace x20\nx120\n", delegate(int frame)
             {
                 if (frame < 60)
                     return;
@@ -219,7 +154,7 @@ namespace Nonsentience.Tests
         public void WithATargetLockedADStrafes()
         {
             List<PlayerCharacter.State> states = new List<PlayerCharacter.State>();
-            RunLevel("player_room.xml", "x60\nTab\nA x40\nx30\nD x40\nx30\n", f => TrackStates(states, f));
+            GameRun.RunLevel("player_room.xml", "x60\nTab\nA x40\nx30\nD x40\nx30\n", f => TrackStates(states, f));
 
             Assert.Equal(PlayerCharacter.State.StrafeLeft, states[2]);
             Assert.Contains(PlayerCharacter.State.StrafeRight, states);
@@ -231,7 +166,7 @@ namespace Nonsentience.Tests
         /// </summary>
         static string Hud()
         {
-            string frame = GameRun.LastFrame(printed.ToString());
+            string frame = GameRun.LastFrame(GameRun.Printed.ToString());
             frame = Regex.Replace(frame.Substring(frame.IndexOf(':') + 2), @" \(-?\d+,-?\d+\)", "");
             return Regex.Replace(frame, @"(""[^""]*"") \| \1", "$1");
         }
@@ -256,7 +191,7 @@ namespace Nonsentience.Tests
             // Lines: wait to 64, walk to 124, stand to 154, revolve to 184, Home at 194, Tab at
             // 200, revolve locked to 231.
             Dictionary<int, Vector3[]> at = new Dictionary<int, Vector3[]>();
-            RunLevel("player_room.xml", "x60\nW x60\nx30\nLeft x30\nx10\nHome\nx5\nTab\nLeft x30\nx5\n", delegate(int frame)
+            GameRun.RunLevel("player_room.xml", "x60\nW x60\nx30\nLeft x30\nx10\nHome\nx5\nTab\nLeft x30\nx5\n", delegate(int frame)
             {
                 if (frame >= 60)
                     at[frame] = new[] { Level.Scene.Camera.Position, Player.Position };
@@ -277,7 +212,7 @@ namespace Nonsentience.Tests
         public void TabLocksTheTargetNearestTheCentreInSightAndCyclesAndTildeCancels()
         {
             List<string> hud = new List<string>();
-            RunLevel("player_room.xml", "x60\nTab\nx5\nTab\nx5\nTab\nx5\nLeftShift Tab\nx5\nLeftShift Tab\nx5\nOemTilde\nx5\n",
+            GameRun.RunLevel("player_room.xml", "x60\nTab\nx5\nTab\nx5\nTab\nx5\nLeftShift Tab\nx5\nLeftShift Tab\nx5\nOemTilde\nx5\n",
                 delegate(int frame)
                 {
                     if (frame > 64 && frame % 6 == 3)
@@ -300,10 +235,10 @@ namespace Nonsentience.Tests
         {
             string locked = null;
             float distance = 0;
-            RunLevel("player_room.xml", "x60\nTab\nx30\nS x90\nx5\n", delegate(int frame)
+            GameRun.RunLevel("player_room.xml", "x60\nTab\nx30\nS x90\nx5\n", delegate(int frame)
             {
                 if (frame == 95)
-                    locked = GameRun.LastFrame(printed.ToString());
+                    locked = GameRun.LastFrame(GameRun.Printed.ToString());
                 if (Player != null && Player.TargetedModel != null)
                     distance = Vector3.Distance(Player.Position, Player.TargetedModel.Position);
             });
@@ -323,7 +258,7 @@ namespace Nonsentience.Tests
         {
             List<PlayerCharacter.State> states = new List<PlayerCharacter.State>();
             PlayerCharacter.State? actedIn = null;
-            RunLevel("player_room.xml", "x60\nTab\n\nTab\nx5\nEnter\nx100\n", delegate(int frame)
+            GameRun.RunLevel("player_room.xml", "x60\nTab\n\nTab\nx5\nEnter\nx100\n", delegate(int frame)
             {
                 TrackStates(states, frame);
                 if (actedIn == null && Count("cue DoorOpen") == 1)
@@ -342,7 +277,7 @@ namespace Nonsentience.Tests
         public void EnterWithNothingTargetedOrOutOfReachDoesNothing()
         {
             List<PlayerCharacter.State> states = new List<PlayerCharacter.State>();
-            string output = RunLevel("player_room.xml", "x60\nEnter\nx40\nTab\n\nTab\n\nTab\nx5\nEnter\nx40\n",
+            string output = GameRun.RunLevel("player_room.xml", "x60\nEnter\nx40\nTab\n\nTab\n\nTab\nx5\nEnter\nx40\n",
                 f => TrackStates(states, f));
 
             Assert.Equal(new[] { PlayerCharacter.State.Idle }, states.ToArray());
@@ -358,7 +293,7 @@ namespace Nonsentience.Tests
             Dictionary<int, string> at = new Dictionary<int, string>();
             PlayerCharacter.State? detachedIn = null;
             string hud = null;
-            RunLevel("player_room.xml", "x60\nH\nx90\nH\nx5\nW x100\nx20\nH\nx5\nTab\nx5\nW x80\nx20\nEnter\nx80\n", delegate(int frame)
+            GameRun.RunLevel("player_room.xml", "x60\nH\nx90\nH\nx5\nW x100\nx20\nH\nx5\nTab\nx5\nW x80\nx20\nEnter\nx80\n", delegate(int frame)
             {
                 if (detachedIn == null && Count("cue HandDetach") == 1)
                     detachedIn = Player.CurrentState;
@@ -386,7 +321,7 @@ namespace Nonsentience.Tests
         public void HitPointsRegenerateTenASecondUpToTheMaximumAndTheHudFollows()
         {
             Dictionary<int, string> hud = new Dictionary<int, string>();
-            RunLevel("player_room.xml", "x60\nx400\n", delegate(int frame)
+            GameRun.RunLevel("player_room.xml", "x60\nx400\n", delegate(int frame)
             {
                 if (frame == 64)
                     Player.HitPoints = 50;
@@ -407,7 +342,7 @@ namespace Nonsentience.Tests
         {
             bool pausedWalking = false;
             List<PlayerCharacter.State> states = new List<PlayerCharacter.State>();
-            RunLevel("player_room.xml", "x60\nW x30\nW Escape\nW x30\nx30\nEscape\nx5\n", delegate(int frame)
+            GameRun.RunLevel("player_room.xml", "x60\nW x30\nW Escape\nW x30\nx30\nEscape\nx5\n", delegate(int frame)
             {
                 if (frame >= 60 && frame < 125)
                 {
