@@ -118,6 +118,27 @@ namespace Nonsentience.Tests
             Assert.True(Find<PlayerCharacter>(LevelScene()).IsAlive);
         }
 
+        [Fact]
+        public void ContinueAfterADeathInTheDataWorldReloadsThatDataWorldLevel()
+        {
+            // The terminal in objects_terminal.xml opens a door to the data world objects_data.xml.
+            bool killed = false;
+            string output = GameRun.RunLevel("objects_terminal.xml", "x60\nTab\nx10\nEnter\nx40\nEnter\nx100\nx200\nEnter\nx90\n", frame =>
+            {
+                LevelScreen level = NonsentienceGame.ScreenManager.GetScreens().OfType<LevelScreen>().SingleOrDefault();
+                if (!killed && level is DataWorldLevelScreen)
+                {
+                    Find<PlayerCharacter>(level.Scene).HitPoints = 0;
+                    killed = true;
+                }
+            });
+
+            Assert.Equal(2, Count(output, "cue DataWorldMusic"));
+            Assert.IsType<DataWorldLevelScreen>(NonsentienceGame.ScreenManager.GetScreens().Single());
+            Assert.Equal("Levels\\objects_data.xml", NonsentienceGame.CurrentLevelFile);
+            Assert.True(Find<PlayerCharacter>(LevelScene()).IsAlive);
+        }
+
         [Theory]
         [InlineData("Down\n\nEnter\nx60\n")]
         [InlineData("Escape\nx60\n")]

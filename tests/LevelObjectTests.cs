@@ -58,6 +58,21 @@ namespace Nonsentience.Tests
             Assert.Contains("\"Access\"", GameRun.LastFrame(output));
         }
 
+        [Theory]
+        [InlineData("Enter\nx40\n")]
+        [InlineData("Down\n\nEnter\nx40\n")]
+        [InlineData("Up\n\nEnter\nx40\n")]
+        public void AnEmptyDoorTheFakeDoorAndExitOnlyCloseTheTerminal(string choice)
+        {
+            // Buttons: open door with no file, fake door, three blank slots, exit.
+            string output = GameRun.RunLevel("objects_closing.xml", Access + choice);
+
+            Assert.Contains("open_door_selected (400,140) | Models\\UI\\open_door_up (400,222) | Models\\UI\\terminal_exit_up (593,615)", output);
+            Assert.DoesNotContain("terminal_bg", GameRun.LastFrame(output));
+            Assert.IsType<RealWorldLevelScreen>(NonsentienceGame.ScreenManager.GetScreens().Single());
+            Assert.Equal("Content\\Scenes\\level1Real.xml", NonsentienceGame.CurrentLevelFile);
+        }
+
         [Fact]
         public void ShiftLoadsThatWorldAtTheTerminalsSpotOrOnlySoundsWithoutAFile()
         {
