@@ -140,6 +140,13 @@ namespace Nonsentience.Tests
             Assert.False(farLaser.IsVisible);
             Assert.DoesNotContain(farLaser, colliders);
             Assert.Equal("Deactivated", LaserState(farLaser));
+
+            // Running 11 units away takes the camera out of range, and the hum stops.
+            GameRun.RunLevel("objects_terminal.xml", "x60\nLeftShift W x400\nx40\n");
+            Assert.True(Vector3.Distance(Level().Scene.Camera.Position, Get<LaserArray>("laser").Position) > 10);
+            Microsoft.Xna.Framework.Audio.Cue hum = (Microsoft.Xna.Framework.Audio.Cue)typeof(LaserArray)
+                .GetField("hum", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Get<LaserArray>("laser"));
+            Assert.True(hum.IsDisposed);
         }
 
         [Fact]
