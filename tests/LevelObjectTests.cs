@@ -191,7 +191,7 @@ namespace Nonsentience.Tests
             string output = GameRun.RunLevel("objects_data.xml", "x60\nTab\nx10\nTab\nx10\nEnter\nx40\nEnter\nx2700\n");
 
             string[] frames = GameRun.Lines(output).SkipWhile(l => l != "cue BossMusic").Where(l => l.Contains("Textures")).ToArray();
-            Assert.Equal(9, frames.Length);
+            Assert.Equal(8, frames.Length);
             int[] at = frames.Select(l => int.Parse(l.Substring(6, l.IndexOf(':') - 6))).ToArray();
             for (int i = 1; i <= 7; i++)
                 Assert.EndsWith(": Textures\\EndScreens\\" + i + " (0,0)", frames[i - 1]);

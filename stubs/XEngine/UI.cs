@@ -187,6 +187,7 @@ namespace XEngine.Framework.UI
             menuEntries = AddMenuEntries();
             foreach (MenuEntry entry in menuEntries)
                 entry.LoadContent(Content);
+            UpdateEntries(new GameTime(TimeSpan.Zero, TimeSpan.Zero));
         }
 
         public override void UnloadContent()
@@ -217,6 +218,15 @@ namespace XEngine.Framework.UI
         public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
         {
             base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
+            UpdateEntries(gameTime);
+        }
+
+        /// <summary>
+        /// Places the entries; LoadContent does it too, so a menu is laid out before it is first
+        /// drawn.
+        /// </summary>
+        void UpdateEntries(GameTime gameTime)
+        {
             Vector2 position = MenuPosition + (MenuOffPosition - MenuPosition) * TransitionPosition;
             for (int i = 0; i < menuEntries.Count; i++)
             {
