@@ -85,12 +85,8 @@ namespace Microsoft.Xna.Framework.Graphics
         public string Name { get; private set; }
         public int Width { get; private set; }
         public int Height { get; private set; }
-        public bool IsDisposed { get; private set; }
 
-        public void Dispose()
-        {
-            IsDisposed = true;
-        }
+        public void Dispose() { }
     }
 
     /// <summary>
