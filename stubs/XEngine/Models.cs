@@ -58,7 +58,11 @@ namespace XEngine.Framework.Design
             base.LoadContent(device, content);
             if (string.IsNullOrEmpty(ContentName))
                 return;
-            ModelX model = LoadModel(content);
+            TakeContent(LoadModel(content));
+        }
+
+        protected virtual void TakeContent(ModelX model)
+        {
             if (Meshes == null || Meshes.Count == 0)
                 Meshes = model.Meshes;
             if (DefaultBoundingBox == new BoundingBox())
@@ -189,12 +193,10 @@ namespace XEngine.Framework.Graphics
             set { currentAnimationName = Animations[value].Name; }
         }
 
-        public override void LoadContent(GraphicsDevice device, ContentManager content)
+        protected override void TakeContent(Design.ModelX content)
         {
-            base.LoadContent(device, content);
-            if (string.IsNullOrEmpty(ContentName))
-                return;
-            SkinnedModel model = (SkinnedModel)LoadModel(content);
+            base.TakeContent(content);
+            SkinnedModel model = (SkinnedModel)content;
             Animations.Clear();
             foreach (AnimationClip clip in model.Clips)
                 Animations[clip.Name] = clip;
