@@ -102,6 +102,8 @@ namespace Nonsentience
         public Door(string modelName)
             : base(modelName)
         {
+            finalPosition = invalidPosition;
+            initialPosition = invalidPosition;
             Scale = new Vector3(.225f);
         }
 
@@ -112,6 +114,8 @@ namespace Nonsentience
         public Door(Door door)
             : base(door)
         {
+            finalPosition = invalidPosition;
+            initialPosition = invalidPosition;
             mode = door.mode;
         }
 

@@ -123,8 +123,9 @@ namespace Nonsentience
             System.Xml.Serialization.XmlSerializer serializer = new
                 System.Xml.Serialization.XmlSerializer(typeof(GameSettings));
             StorageDevice device = Guide.EndShowStorageDeviceSelector(result);
-            // Without a connected device, the defaults are used and the settings path stays empty.
-            if (device.IsConnected)
+            // Without a connected device, or with none chosen, the defaults are used and the
+            // settings path stays empty.
+            if (device != null && device.IsConnected)
             {
                 StorageContainer container = device.OpenContainer("Nonsentience");
                 settingsFileLocation = System.IO.Path.Combine(container.Path, "Settings.xml");

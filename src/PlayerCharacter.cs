@@ -1103,8 +1103,9 @@ namespace Nonsentience
 		{
 			if (currentState == State.ActionIntro)
 			{
-				// Perform action on the targeted model
-				targetedModel.PerformAction(this);
+				// Perform action on the targeted model, unless the target was dropped during the intro
+				if (targetedModel != null)
+					targetedModel.PerformAction(this);
 				
 				actionIntroAnimation.Enabled = false;
 				currentState = State.ActionOutro;
@@ -1466,7 +1467,7 @@ namespace Nonsentience
 						break;
 					case State.RunToWalk:
 						timeBetweenSteps = MathHelper.Lerp((float)timeBetweenStepsRunning,
-							(float)timeBetweenStepsWalking, 1 - blendFactor);
+							(float)timeBetweenStepsWalking, blendFactor);
 						break;
 					case State.Run:
 						timeBetweenSteps = timeBetweenStepsRunning;
@@ -1497,7 +1498,7 @@ namespace Nonsentience
 						break;
 					case State.StrafeToWalk:
 						timeBetweenSteps = MathHelper.Lerp((float)timeBetweenStepsStrafing,
-							(float)timeBetweenStepsWalking, 1 - blendFactor);
+							(float)timeBetweenStepsWalking, blendFactor);
 						break;
 					case State.StrafeToRun:
 						timeBetweenSteps = MathHelper.Lerp((float)timeBetweenStepsStrafing,

@@ -101,11 +101,15 @@ namespace Nonsentience
         }
 
         /// <summary>
-        /// The copy constructor skips Construct, so the copy's detection handlers and sphere
-        /// settings come only from the base copy.
+        /// The copy gets its own detection sphere, handlers and helpers from Construct, and keeps
+        /// the turret's scale.
         /// </summary>
         public TourettesTurret(TourettesTurret turret)
-            : base(turret) { }
+            : base(turret)
+        {
+            Construct();
+            Scale = turret.Scale;
+        }
 
         void Construct()
         {

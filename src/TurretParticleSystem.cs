@@ -136,7 +136,7 @@ namespace Nonsentience
                 Particle particle = node.Value;
 
                 Vector3 rayDirection = particle.Position - particle.LastPosition;
-                Ray ray = new Ray(particle.Position, rayDirection);
+                Ray ray = new Ray(particle.LastPosition, rayDirection);
                 float? length = ray.Intersects(targetObject.BoundingBox);
                 // A hit counts only when the box lies within the distance moved this frame; a
                 // stationary particle has a zero ray direction.

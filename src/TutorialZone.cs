@@ -44,9 +44,6 @@ namespace Nonsentience
             soundName = zone.soundName;
             hasPlayed = zone.hasPlayed;
             isInGame = zone.isInGame;
-            // The copy keeps the registration flag, so a copy made after setup never registers or
-            // hooks its own handler.
-            isTestObjectSet = zone.isTestObjectSet;
         }
 
         public TutorialZone()

@@ -73,6 +73,15 @@ namespace Nonsentience.Tests
             Assert.Equal("Idle", turret.CurrentAnimationName);
             Assert.True(Vector3.Distance(Vector3.UnitZ, HeadDirection(turret)) < 0.01f);
             Assert.Empty(Find<TurretParticleSystem>(scene).Particles);
+
+            // A copy added beside the turret detects and fires at the player just the same.
+            TourettesTurret copy = null;
+            GameRun.RunLevel("enemy_turret.xml", "x60\nW LeftShift x100\n", delegate(int frame)
+            {
+                if (frame == 30)
+                    (copy = new TourettesTurret(Find<TourettesTurret>(LevelScene()))).AddToScene(LevelScene(), true);
+            });
+            Assert.Equal("Fire", copy.CurrentAnimationName);
         }
 
         [Fact]

@@ -103,6 +103,14 @@ namespace Nonsentience.Tests
             Assert.Equal(new[] { "cue SystemBeep", "cue RealWorldMusic", "cue TargetShift", "cue DoorOpen", "cue TutorialHand", "cue DoorClose" },
                 Cues(output));
             Assert.Equal(new Vector3(2, 0, 0), Get<Door>("actionDoor").Position);
+
+            // A copy of the door, in the original's place, slides the same 5 units.
+            GameRun.RunLevel("objects_door.xml", Access + "x60\n", delegate(int frame)
+            {
+                if (frame == 30)
+                    Level().Scene.AddObject("actionDoor", null, new Door(Get<Door>("actionDoor")));
+            });
+            Assert.Equal(new Vector3(7, 0, 0), Get<Door>("actionDoor").Position);
         }
 
         [Fact]

@@ -271,6 +271,17 @@ namespace Nonsentience.Tests
                 PlayerCharacter.State.Idle,
             }, states.ToArray());
             Assert.Equal(PlayerCharacter.State.ActionOutro, actedIn);
+
+            // The target cancelled during the intro: the action is dropped, the outro still plays.
+            states.Clear();
+            string output = GameRun.RunLevel("player_room.xml", "x60\nTab\n\nTab\nx5\nEnter\nx3\nOemTilde\nx100\n",
+                f => TrackStates(states, f));
+            Assert.Equal(new[]
+            {
+                PlayerCharacter.State.Idle, PlayerCharacter.State.ActionIntro, PlayerCharacter.State.ActionOutro,
+                PlayerCharacter.State.Idle,
+            }, states.ToArray());
+            Assert.DoesNotContain("cue DoorOpen", output);
         }
 
         [Fact]
