@@ -67,13 +67,6 @@ namespace Nonsentience
             terminal1.RealWorldFile = @"Content\Scenes\level1Real.xml";
             terminal1.OpenDoorToData = false;
             terminal1.OpenDoorFile = @"Content\Scenes\level1Real.xml";
-            // These assignments repeat the values set just above; the later writes win, and since
-            // they are the same, the outcome does not change.
-            terminal1.SwitchToRealWorldOption = true;
-            terminal1.DataWorldFile = @"Content\Scenes\level1Data.xml";
-            terminal1.RealWorldFile = @"Content\Scenes\level1Real.xml";
-            terminal1.OpenDoorToData = false;
-            terminal1.OpenDoorFile = @"Content\Scenes\level1Real.xml";
             terminal1.ShowLogOption = true;
             terminal1.LogScreenFile = @"Textures\LogScreens\Intro";
             Scene.AddObject("terminal1", null, terminal1);
