@@ -20,7 +20,6 @@ namespace Nonsentience
         public Vector2 Position;
 
         private string buttonModelResource;
-        private bool isButtonUp = true;
         /// <summary>
         /// Constructs a new menu entry with the specified text.
         /// </summary>
@@ -73,7 +72,6 @@ namespace Nonsentience
             buttonSprite_up.Position = position + Position;
             buttonSprite_selected.Position = position + Position;
             buttonSprite.Position = position + Position;
-            isButtonUp = isSelected;
             
             
             // Swaps the sprite every frame from the selection state, so only the chosen sprite is

@@ -36,7 +36,6 @@ namespace Nonsentience
             List<MenuEntry> entries = new List<MenuEntry>();
 
             int offset = 100;
-            int count = 0;
             // Buttons are stacked 100 units apart starting at Y -237, so they land at -237, -137,
             // -37 and 63.
             Vector2 position = new Vector2(130, -237);
@@ -49,7 +48,6 @@ namespace Nonsentience
             // Each button beeps when highlighted; select handlers beep on their own.
             resumeMenuEntry.Highlighted += delegate(object a, EventArgs b) { AudioManager.PlayCue("SystemBeep"); };
             entries.Add(resumeMenuEntry);
-            count++;
             position.Y += offset;
 
             MenuButton controlsMenuEntry =
@@ -59,7 +57,6 @@ namespace Nonsentience
             controlsMenuEntry.Selected += controlsMenuEntry_selected;
             controlsMenuEntry.Highlighted += delegate(object a, EventArgs b) { AudioManager.PlayCue("SystemBeep"); };
             entries.Add(controlsMenuEntry);
-            count++;
             position.Y += offset;
             
             MenuButton optionsMenuEntry =
@@ -71,7 +68,6 @@ namespace Nonsentience
             optionsMenuEntry.Highlighted += delegate(object a, EventArgs b) { AudioManager.PlayCue("SystemBeep"); };
             
             entries.Add(optionsMenuEntry);
-            count++;
             position.Y += offset;
 
             MenuButton exitMenuEntry =
@@ -83,7 +79,6 @@ namespace Nonsentience
             exitMenuEntry.Highlighted += delegate(object a, EventArgs b) { AudioManager.PlayCue("SystemBeep"); };
             
             entries.Add(exitMenuEntry);
-            count++;
 
             return entries;
         }
