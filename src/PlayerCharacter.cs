@@ -122,7 +122,7 @@ namespace Nonsentience
 		
 		State currentState;
 
-		AnimationController movementContoller;
+		AnimationController movementController;
 		AnimationController idleAnimation;
 		AnimationController walkAnimation;
 		AnimationController runAnimation;
@@ -171,10 +171,10 @@ namespace Nonsentience
 				xmlStateFilename = @"Content\Models\Delta\DeltaDataWorld.xml";
 
 			// Construct from model state XML
-			Stream s = File.OpenRead(xmlStateFilename);
+			Stream stream = File.OpenRead(xmlStateFilename);
 			XmlSerializer serializer = new XmlSerializer(typeof(SkinnedModel), NonsentienceGame.SerializableTypes);
-			SkinnedModel skinnedModel = serializer.Deserialize(s) as SkinnedModel;
-			s.Close();
+			SkinnedModel skinnedModel = serializer.Deserialize(stream) as SkinnedModel;
+			stream.Close();
 			// Only the meshes are taken from the deserialized model. The file is read
 			// synchronously during construction.
 			Meshes = skinnedModel.Meshes;
@@ -296,7 +296,7 @@ namespace Nonsentience
 			// Idle must be set as the movement controller here, since later blends and the Land
 			// state read it before any other state has set it.
 			RunAnimation(idleAnimation, null, 0.0f);
-			movementContoller = idleAnimation;
+			movementController = idleAnimation;
 
 			// Get the hand mesh
 			handMesh = Meshes.Find(IsHandMesh);
@@ -386,7 +386,7 @@ namespace Nonsentience
 					{
 						idleAnimation.Enabled = true;
 						RunAnimation(idleAnimation, null, 0.0f);
-						movementContoller = idleAnimation;
+						movementController = idleAnimation;
 						isNewState = false;
 					}
 					break;
@@ -447,7 +447,7 @@ namespace Nonsentience
 					{
 						walkAnimation.Enabled = true;
 						RunAnimation(walkAnimation, null, 0.0f);
-						movementContoller = walkAnimation;
+						movementController = walkAnimation;
 						isNewState = false;
 					}
 					AdvanceAnimation(walkAnimation, gameTime);
@@ -528,7 +528,7 @@ namespace Nonsentience
 					{
 						runAnimation.Enabled = true;
 						RunAnimation(runAnimation, null, 0.0f);
-						movementContoller = runAnimation;
+						movementController = runAnimation;
 						isNewState = false;
 					}
 					AdvanceAnimation(runAnimation, gameTime);
@@ -548,15 +548,15 @@ namespace Nonsentience
 					{
 						// The old movement clip is disabled only after the blend, and strafing
 						// then becomes the movement controller that later blends and Land use.
-						movementContoller.Enabled = false;
-						movementContoller = strafeLeftAnimation;
+						movementController.Enabled = false;
+						movementController = strafeLeftAnimation;
 						currentState = State.StrafeLeft;
 						isNewState = true;
 					}
 					else
 					{
 						// Run the animations
-						RunAnimation(movementContoller, strafeLeftAnimation, blendFactor);
+						RunAnimation(movementController, strafeLeftAnimation, blendFactor);
 					}
 					break;
 				case State.ToStrafeRight:
@@ -572,15 +572,15 @@ namespace Nonsentience
 					blendFactor += 0.1f;
 					if (blendFactor >= 1.0f)
 					{
-						movementContoller.Enabled = false;
-						movementContoller = strafeRightAnimation;
+						movementController.Enabled = false;
+						movementController = strafeRightAnimation;
 						currentState = State.StrafeRight;
 						isNewState = true;
 					}
 					else
 					{
 						// Run the animations
-						RunAnimation(movementContoller, strafeRightAnimation, blendFactor);
+						RunAnimation(movementController, strafeRightAnimation, blendFactor);
 					}
 					break;
 				case State.StrafeLeft:
@@ -588,7 +588,7 @@ namespace Nonsentience
 					{
 						strafeLeftAnimation.Enabled = true;
 						RunAnimation(strafeLeftAnimation, null, 0.0f);
-						movementContoller = strafeLeftAnimation;
+						movementController = strafeLeftAnimation;
 						isNewState = false;
 					}
 					break;
@@ -597,7 +597,7 @@ namespace Nonsentience
 					{
 						strafeRightAnimation.Enabled = true;
 						RunAnimation(strafeRightAnimation, null, 0.0f);
-						movementContoller = strafeRightAnimation;
+						movementController = strafeRightAnimation;
 						isNewState = false;
 					}
 					break;
@@ -614,14 +614,14 @@ namespace Nonsentience
 					blendFactor += 0.1f;
 					if (blendFactor >= 1.0f)
 					{
-						movementContoller.Enabled = false;
+						movementController.Enabled = false;
 						currentState = State.Idle;
 						isNewState = true;
 					}
 					else
 					{
 						// Run the animations
-						RunAnimation(movementContoller, idleAnimation, blendFactor);
+						RunAnimation(movementController, idleAnimation, blendFactor);
 					}
 					break;
 				case State.StrafeToWalk:
@@ -637,7 +637,7 @@ namespace Nonsentience
 					blendFactor += 0.1f;
 					if (blendFactor >= 1.0f)
 					{
-						movementContoller.Enabled = false;
+						movementController.Enabled = false;
 						currentState = State.Walk;
 						isNewState = true;
 					}
@@ -647,7 +647,7 @@ namespace Nonsentience
 						AdvanceAnimation(walkAnimation, gameTime);
 						
 						// Run the animations
-						RunAnimation(movementContoller, walkAnimation, blendFactor);
+						RunAnimation(movementController, walkAnimation, blendFactor);
 					}
 					break;
 				case State.StrafeToRun:
@@ -663,7 +663,7 @@ namespace Nonsentience
 					blendFactor += 0.1f;
 					if (blendFactor >= 1.0f)
 					{
-						movementContoller.Enabled = false;
+						movementController.Enabled = false;
 						currentState = State.Run;
 						isNewState = true;
 					}
@@ -672,7 +672,7 @@ namespace Nonsentience
 						AdvanceAnimation(runAnimation, gameTime);
 						
 						// Run the animations
-						RunAnimation(movementContoller, runAnimation, blendFactor);
+						RunAnimation(movementController, runAnimation, blendFactor);
 					}
 					break;
 				case State.ToCrouch:
@@ -688,14 +688,14 @@ namespace Nonsentience
 					blendFactor += 0.1f;
 					if (blendFactor >= 1.0f)
 					{
-						movementContoller.Enabled = false;
+						movementController.Enabled = false;
 						currentState = State.Crouch;
 						isNewState = true;
 					}
 					else
 					{
 						// Run the animations
-						RunAnimation(movementContoller, crouchAnimation, blendFactor);
+						RunAnimation(movementController, crouchAnimation, blendFactor);
 					}
 					break;
 				case State.Crouch:
@@ -731,13 +731,13 @@ namespace Nonsentience
 					{
 						jumpAnimation.Enabled = false;
 						landAnimation.Enabled = true;
-						movementContoller.Enabled = true;
+						movementController.Enabled = true;
 						landAnimation.ElapsedTime = 0;
-						movementContoller.ElapsedTime = 0;
-						// Starts the blend at the gravity value, -0.1, rather than zero, so the
-						// landing pose holds for one extra frame. That makes twelve 0.1 steps
-						// before the blend reaches 1.
-						blendFactor = gravity;
+						movementController.ElapsedTime = 0;
+						// Starts the blend at -0.1 rather than zero, so the landing pose holds
+						// for one extra frame. That makes twelve 0.1 steps before the blend
+						// reaches 1.
+						blendFactor = -0.1f;
 						isNewState = false;
 					}
 					
@@ -751,12 +751,12 @@ namespace Nonsentience
 						// that can be the movement controller has a name matching a State member
 						// ignoring case, such as Idle, Walk, Run, StrafeLeft or StrafeRight; any
 						// other name throws.
-						currentState = (State)Enum.Parse(typeof(State),movementContoller.AnimationSource.Name, true);
+						currentState = (State)Enum.Parse(typeof(State),movementController.AnimationSource.Name, true);
 						isNewState = true;
 					}
 					else
 					{
-						RunAnimation(landAnimation, movementContoller, blendFactor);
+						RunAnimation(landAnimation, movementController, blendFactor);
 					}
 					break;
 				case State.DetachIntro:
@@ -920,7 +920,7 @@ namespace Nonsentience
 					if (blendFactor >= 1.0f)
 						RunAnimation(deathAnimation, null, 0.0f);
 					else
-						RunAnimation(movementContoller, deathAnimation, blendFactor);
+						RunAnimation(movementController, deathAnimation, blendFactor);
 					
 					if (deathAnimation.ElapsedTime >= deathAnimation.Duration)
 					{
@@ -1474,17 +1474,17 @@ namespace Nonsentience
 						break;
 					case State.ToStrafeLeft:
 					case State.ToStrafeRight:
-						if (movementContoller == runAnimation)
+						if (movementController == runAnimation)
 						{
 							timeBetweenSteps = MathHelper.Lerp((float)timeBetweenStepsRunning,
 								(float)timeBetweenStepsStrafing, blendFactor);
 						}
-						else if (movementContoller == walkAnimation)
+						else if (movementController == walkAnimation)
 						{
 							timeBetweenSteps = MathHelper.Lerp((float)timeBetweenStepsWalking,
 								(float)timeBetweenStepsStrafing, blendFactor);
 						}
-						else if (movementContoller == idleAnimation)
+						else if (movementController == idleAnimation)
 						{
 							timeBetweenSteps = timeBetweenStepsStrafing * blendFactor;
 						}

@@ -175,9 +175,7 @@ namespace Nonsentience
             wristBonePose = playerCharacter.BonePoses["left_Wrist_BASE"];
             playerCharacter.AttachedObjects.Add(this);
 
-            // The box's minimum corner reuses the gravity value, giving a box from (-0.1, 0, -0.1)
-            // to (0.1, 0.1, 0.1).
-            this.DefaultBoundingBox = new BoundingBox(new Vector3(gravity, 0, gravity),
+            this.DefaultBoundingBox = new BoundingBox(new Vector3(-0.1f, 0, -0.1f),
                                                       new Vector3(0.1f, 0.1f, 0.1f));
 
         }
