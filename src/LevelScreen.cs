@@ -171,8 +171,8 @@ namespace Nonsentience
             player_HealthChanged(this, EventArgs.Empty);
 
             nameString.IsShadowEnabled = true;
-            nameString.Color = new Color((byte)10, (byte)157, (byte)199, (byte)200);
-            nameString.ShadowColor = new Color((byte)0, (byte)0, (byte)0, (byte)100);
+            nameString.Color = new Color(10, 157, 199, 200);
+            nameString.ShadowColor = new Color(0, 0, 0, 100);
             nameString.ShadowOffset = Vector2.One;
 
             actionString.IsShadowEnabled = true;
@@ -187,9 +187,9 @@ namespace Nonsentience
             abilityString.ShadowColor = nameString.ShadowColor;
             abilityString.ShadowOffset = Vector2.One;
 
-            reticule.Color = new Color((byte)255, (byte)255, (byte)255, (byte)100);
-            actionButton.Color = new Color((byte)255, (byte)255, (byte)255, (byte)100);
-            abilityButton.Color = new Color((byte)255, (byte)255, (byte)255, (byte)100);
+            reticule.Color = new Color(255, 255, 255, 100);
+            actionButton.Color = new Color(255, 255, 255, 100);
+            abilityButton.Color = new Color(255, 255, 255, 100);
         }
 
         /// <summary>
@@ -395,9 +395,9 @@ namespace Nonsentience
                 // The target's bounding-box centre is projected through view and projection, then
                 // divided by W to get normalized device coordinates in -1..1. Y is flipped for
                 // screen pixels. For example, NDC (0,0) on 1280x720 becomes (640,360).
-                Vector3 targetBoundingSphereCenter = (player.TargetedModel.BoundingBox.Min + player.TargetedModel.BoundingBox.Max) / 2;
-                Vector4 transformedBoundingBoxWorld = Vector4.Transform(targetBoundingSphereCenter, Scene.Camera.ViewMatrix);
-                Vector4 boundingBoxScreenSpace = Vector4.Transform(transformedBoundingBoxWorld, Scene.Camera.ProjectionMatrix);
+                Vector3 targetBoundingBoxCenter = (player.TargetedModel.BoundingBox.Min + player.TargetedModel.BoundingBox.Max) / 2;
+                Vector4 boundingBoxViewSpace = Vector4.Transform(targetBoundingBoxCenter, Scene.Camera.ViewMatrix);
+                Vector4 boundingBoxScreenSpace = Vector4.Transform(boundingBoxViewSpace, Scene.Camera.ProjectionMatrix);
                 boundingBoxScreenSpace /= boundingBoxScreenSpace.W;
 
                 Vector2 reticulePosition = new Vector2(
@@ -422,7 +422,7 @@ namespace Nonsentience
                 // 178.
                 ScreenManager.SpriteBatch.Draw(damageOverlay,
                     new Rectangle(0, 0, Device.Viewport.Width, Device.Viewport.Height),
-                    new Color((byte)255, (byte)255, (byte)255, (byte)(damageOverlayOpacity * 255)));
+                    new Color(255, 255, 255, (byte)(damageOverlayOpacity * 255)));
             }
 
             healthString.Draw(gameTime, ScreenManager.SpriteBatch);
@@ -506,11 +506,8 @@ namespace Nonsentience
         public void UpdateActionString()
         {
             // A single space rather than an empty string is used when nothing is targeted.
-            string nameStringValue = player.TargetedModel == null ? " " : player.TargetedModel.OverlayName;
-            nameString.Text = nameStringValue;
-
-            string actionStringValue = player.TargetedModel == null ? " " : player.TargetedModel.GetActionName();
-            actionString.Text = actionStringValue;
+            nameString.Text = player.TargetedModel == null ? " " : player.TargetedModel.OverlayName;
+            actionString.Text = player.TargetedModel == null ? " " : player.TargetedModel.GetActionName();
         }
 
         public abstract string GetAbilityName();
