@@ -21,8 +21,8 @@ namespace Nonsentience
         public EndingScreen()
         {
             music = AudioManager.PlayCue("BossMusic");
-            for (int i = 0; i < 7; i++)
-                screens[i] = new SplashScreen("Textures\\EndScreens\\" + (i + 1), i == 6 ? TimeSpan.FromSeconds(10) : TimeSpan.FromSeconds(4));
+            for (int i = 0; i < screens.Length; i++)
+                screens[i] = new SplashScreen("Textures\\EndScreens\\" + (i + 1), i == screens.Length - 1 ? TimeSpan.FromSeconds(10) : TimeSpan.FromSeconds(4));
         }
 
         public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
@@ -32,7 +32,7 @@ namespace Nonsentience
             if (ScreenManager.GetScreens().Length == 1)
             {
                 // After the seventh slide the music stops and control returns to the main menu.
-                if (++index == 7)
+                if (++index == screens.Length)
                 {
                     if (music != null && !music.IsDisposed)
                         music.Stop(AudioStopOptions.Immediate);
