@@ -33,7 +33,7 @@ namespace Nonsentience
         /// </summary>
         private readonly Vector3 doorMovement = new Vector3(5f, 0f, 0f);
 
-        private Door.DoorState state = Door.DoorState.Closed;
+        private DoorState state = DoorState.Closed;
 
         private Vector3 finalPosition;
         private Vector3 initialPosition;

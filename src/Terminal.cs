@@ -272,17 +272,17 @@ namespace Nonsentience
                 ContentName = @"Models\Terminal\Terminal";
                 // A missing or malformed file throws here; the stream is closed only on the
                 // success path.
-                Stream stream = System.IO.File.OpenRead(@"Content\Models\Terminal\Terminal.xml");
-                XmlSerializer s = new System.Xml.Serialization.XmlSerializer(typeof(ModelX), NonsentienceGame.SerializableTypes);
+                Stream stream = File.OpenRead(@"Content\Models\Terminal\Terminal.xml");
+                XmlSerializer serializer = new XmlSerializer(typeof(ModelX), NonsentienceGame.SerializableTypes);
                 // If the XML does not hold a ModelX, the "as" cast yields null and the next line
                 // throws.
-                ModelX newModel = s.Deserialize(stream) as ModelX;
+                ModelX model = serializer.Deserialize(stream) as ModelX;
                 stream.Close();
 
 
-                base.Meshes = newModel.Meshes;
+                Meshes = model.Meshes;
 
-                DefaultBoundingBox = newModel.DefaultBoundingBox;
+                DefaultBoundingBox = model.DefaultBoundingBox;
                 // Shifts the terminal 0.75 units backward each time content loads in game, so
                 // loading twice moves it twice.
                 Position = Position + Transformation.Backward * .75f;

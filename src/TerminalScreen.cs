@@ -32,7 +32,7 @@ namespace Nonsentience
         /// <summary>
         /// Default log texture; the constructor always overwrites it with the logFile argument.
         /// </summary>
-        string logScreenFile = "Textutes\\log_bg";
+        string logScreenFile = "Textures\\log_bg";
 
         Sprite[] blankButtons;
         Sprite background;
@@ -316,14 +316,14 @@ namespace Nonsentience
 	    {
 		if ( o is LaserArray ) 
 		{
-			LaserArray temp = o as LaserArray;
-			if ( temp.isActive() ) 
+			LaserArray laserArray = o as LaserArray;
+			if ( laserArray.isActive() ) 
 			{
-				temp.Deactivate();
+				laserArray.Deactivate();
 			} 
 			else 
 			{
-				temp.Activate();
+				laserArray.Activate();
 			}
 		}
 	    }

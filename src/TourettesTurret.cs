@@ -157,15 +157,15 @@ namespace Nonsentience
             if (IsInGame)
             {
                 ContentName = "Models\\TourettesTurret\\TourettesTurret";
-                Stream fileStream = System.IO.File.OpenRead(
+                Stream fileStream = File.OpenRead(
                             "Content\\Models\\TourettesTurret\\TourettesTurretRealWorld.xml");
                 System.Xml.Serialization.XmlSerializer serializer = new
                     System.Xml.Serialization.XmlSerializer(typeof(SkinnedModel), 
                     NonsentienceGame.SerializableTypes);
-                SkinnedModel xmlObject = serializer.Deserialize(fileStream)
+                SkinnedModel skinnedModel = serializer.Deserialize(fileStream)
                                                                        as SkinnedModel;
                 fileStream.Close();
-                Meshes = xmlObject.Meshes;
+                Meshes = skinnedModel.Meshes;
             }
             base.LoadContent(device, content);
 
@@ -313,7 +313,7 @@ namespace Nonsentience
         {
             float dist;
             Vector3 normal;
-            Vector2 textCoords;
+            Vector2 textureCoordinates;
             foreach (CollisionModel collisionModel in ParentScene.CollisionModels)
             {
                 if (collisionModel.ParentObjectName == Name)
@@ -326,7 +326,7 @@ namespace Nonsentience
                 Vector3 end = Vector3.Transform(fireTarget.Position,
                     collisionModel.InverseTransformation);
                 if (collisionModel.CollisionMesh.PointIntersect(start, end, out dist,
-                    out normal, out textCoords))
+                    out normal, out textureCoordinates))
                 {
                     return false;
                 }
