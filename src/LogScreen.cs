@@ -37,11 +37,11 @@ namespace Nonsentience
             List<MenuEntry> entries = new List<MenuEntry>();
 
             // The button has no text and is drawn only from its texture.
-            MenuButton menu = new MenuButton("", this, "Models\\UI\\terminal_exit");
-            menu.setPosition(Vector2.Zero);
-            menu.Selected += new EventHandler(exitMenuEntry_Selected);
+            MenuButton exitMenuEntry = new MenuButton("", this, "Models\\UI\\terminal_exit");
+            exitMenuEntry.setPosition(Vector2.Zero);
+            exitMenuEntry.Selected += new EventHandler(exitMenuEntry_Selected);
 
-            entries.Add(menu);
+            entries.Add(exitMenuEntry);
 
 
             return entries;
