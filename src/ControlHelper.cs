@@ -16,7 +16,7 @@ namespace Nonsentience
         const float runThreshold = .75f;
 
         /// <summary>
-        /// Returns true if a new target should be selected by the current player and overriden with the new target
+        /// Returns true if a new target should be selected by the current player and overridden with the new target
         /// </summary>
         public static bool NewTarget(out Directions direction)
         {

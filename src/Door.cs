@@ -161,7 +161,7 @@ namespace Nonsentience
         }
 
         /// <summary>
-        /// Loads content requiered by the door.
+        /// Loads content required by the door.
         /// </summary>
         /// <param name="device">Reference to the active Graphics Device.</param>
         /// <param name="content">Reference to the game's content.</param>

@@ -108,7 +108,7 @@ namespace Nonsentience
 
         public override void Update(GameTime gameTime, GraphicsDevice device)
         {
-            // current running fuctionality of the parent class
+            // current running functionality of the parent class
             base.Update(gameTime, device);
             if (!IsInGame) return;
 
@@ -125,7 +125,7 @@ namespace Nonsentience
                 isTriggered = BoundingBox.Intersects(character.BoundingBox);
             }
 
-            // Dertermines the configuration's state
+            // Determines the configuration's state
             switch (state)
             {
                 case LaserState.Idle:

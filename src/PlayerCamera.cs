@@ -81,7 +81,7 @@ namespace Nonsentience
         /// <summary>
         /// Update the state of the camera.
         /// </summary>
-        /// <param name="gameTime">The time used for this udpate.</param>
+        /// <param name="gameTime">The time used for this update.</param>
         /// <param name="device">The Graphics Device.</param>
         public override void Update(Microsoft.Xna.Framework.GameTime gameTime, Microsoft.Xna.Framework.Graphics.GraphicsDevice device)
         {

@@ -1601,7 +1601,7 @@ namespace Nonsentience
 		}
 
 		/// <summary>
-		/// Gets wether the player's hand is currently detached.
+		/// Gets whether the player's hand is currently detached.
 		/// </summary>
 		public bool IsHandDetached
 		{

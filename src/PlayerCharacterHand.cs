@@ -81,7 +81,7 @@ namespace Nonsentience
 
         #endregion
 
-        #region Public Proerties
+        #region Public Properties
 
         public override float CameraScale { get { return 0.1f; } }
         public override Vector3 CameraOffset { get { return new Vector3(0, 0.15f, -0.5f); } }

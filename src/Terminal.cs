@@ -264,7 +264,7 @@ namespace Nonsentience
 
         public override void LoadContent(GraphicsDevice device, ContentManager content)
         {
-            //load the creation moddel here
+            //load the creation model here
             if (IsInGame)
             {
                 // In game the mesh and bounding box come from a fixed XML file, not from the model

@@ -34,7 +34,7 @@ namespace Nonsentience
         const float fireToIdleTransitionTime = 3.0f;
 
         /// <summary>
-        /// The amount of damamge the turret inflicts with each hit.
+        /// The amount of damage the turret inflicts with each hit.
         /// </summary>
         const int hitPointsPerHit = 1;
 
